@@ -20,11 +20,11 @@ namespace Tornado
 
         /// <summary>
         /// Influence cost for a noble tier: ratio times the table entry times ten, e.g. ratio 1,
-        /// tier 3 gives 1*3*10 = 30. Tier must be 0..8 or the table lookup throws.
+        /// tier 3 gives 1*3*10 = 30. Tier must be 1..9 or the table lookup throws.
         /// </summary>
         private int GetRecruitCost(int tier)
         {
-            return recruitRatio * recuritCost[tier] * 10;
+            return recruitRatio * recuritCost[tier - 1] * 10;
         }
         private readonly int[] recuritCost = { 0, 1, 3, 6, 10, 15, 25, 40, 60 };
 
