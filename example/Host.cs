@@ -1,6 +1,7 @@
 // Plays the game's part, and no more: loads the module as the game does, builds a small world in
 // the game's stand-in (stubs/) and lets a person use the menus by typed lines.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -141,10 +142,11 @@ namespace Example
                     else
                         Console.WriteLine("There is no " + line + " here.");
                 }
-                else if (int.TryParse(line, out int choice) && campaign.CurrentMenu != null
-                    && choice >= 1 && choice <= starter.Menus[campaign.CurrentMenu].ShownOptions().Count)
+                else if (int.TryParse(line, out int choice) && campaign.CurrentMenu != null)
                 {
-                    starter.Menus[campaign.CurrentMenu].ShownOptions()[choice - 1].Run();
+                    List<GameMenuOption> shown = starter.Menus[campaign.CurrentMenu].ShownOptions();
+                    if (choice >= 1 && choice <= shown.Count)
+                        shown[choice - 1].Run();
                 }
                 else if (line == "day")
                 {

@@ -4,7 +4,6 @@ using System.Linq;
 using Example;
 using TaleWorlds.CampaignSystem;
 using TaleWorlds.CampaignSystem.GameMenus;
-using Tornado;
 using Xunit;
 
 // The world and the settings are static state.
