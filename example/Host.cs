@@ -109,7 +109,10 @@ namespace Example
         public static void Enter(Settlement settlement)
         {
             MobileParty party = MobileParty.MainParty;
-            party.CurrentSettlement?.Parties.Remove(party);
+            if (party.CurrentSettlement != null)
+            {
+                PlayerEncounter.LeaveSettlement();
+            }
             party.CurrentSettlement = settlement;
             settlement.Parties.Add(party);
             Campaign.Current.CurrentSettlement = settlement;
