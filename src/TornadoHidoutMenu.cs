@@ -161,7 +161,7 @@ namespace Tornado
             }
 
             args.optionLeaveType = GameMenuOption.LeaveType.Bribe;
-            return Hero.MainHero.Gold > cout;
+            return Hero.MainHero.Gold >= cout;
         }
         private bool money_check_1000(MenuCallbackArgs args)
         {

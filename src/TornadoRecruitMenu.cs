@@ -325,9 +325,7 @@ namespace Tornado
         private bool money_check(MenuCallbackArgs args, int cout)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
-            // Strictly greater, so having exactly the option's amount hides it although the
-            // consequence accepts equal gold.
-            return Hero.MainHero.Gold > cout;
+            return Hero.MainHero.Gold >= cout;
         }
         private bool money_check_1000(MenuCallbackArgs args)
         {
