@@ -24,9 +24,9 @@ namespace Tornado
         /// </summary>
         private int GetRecruitCost(int tier)
         {
-            return recruitRatio * recuritCost[tier - 1] * 10;
+            return recruitRatio * recruitCost[tier - 1] * 10;
         }
-        private readonly int[] recuritCost = { 0, 1, 3, 6, 10, 15, 25, 40, 60 };
+        private readonly int[] recruitCost = { 0, 1, 3, 6, 10, 15, 25, 40, 60 };
 
         /// <summary>
         /// The cost texts are set once here, so a later change to recruitRatio would not update the
