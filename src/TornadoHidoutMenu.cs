@@ -140,7 +140,7 @@ namespace Tornado
         /// _targetHideout field. Quests lacking the field throw, and the empty catch just moves on
         /// to the next quest.
         /// </summary>
-        private bool money_check(MenuCallbackArgs args, int cout)
+        private bool money_check(MenuCallbackArgs args, int gold)
         {
             foreach (QuestBase q in Campaign.Current.QuestManager.Quests.ToList())
             {
@@ -161,7 +161,7 @@ namespace Tornado
             }
 
             args.optionLeaveType = GameMenuOption.LeaveType.Bribe;
-            return Hero.MainHero.Gold >= cout;
+            return Hero.MainHero.Gold >= gold;
         }
         private bool money_check_1000(MenuCallbackArgs args)
         {

@@ -322,10 +322,10 @@ namespace Tornado
         }
 
 
-        private bool money_check(MenuCallbackArgs args, int cout)
+        private bool money_check(MenuCallbackArgs args, int gold)
         {
             args.optionLeaveType = GameMenuOption.LeaveType.Recruit;
-            return Hero.MainHero.Gold >= cout;
+            return Hero.MainHero.Gold >= gold;
         }
         private bool money_check_1000(MenuCallbackArgs args)
         {
