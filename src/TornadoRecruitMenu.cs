@@ -270,20 +270,20 @@ namespace Tornado
         }
 
         /// <summary>
-        /// Gold-based mercenary recruitment. count is the gold paid up front; tier is the minimum
+        /// Gold-based mercenary recruitment. gold is paid up front; tier is the minimum
         /// troop tier. Gold is taken before any troop is chosen, and is not returned if the list is
         /// empty.
         /// </summary>
-        private static GameMenuOption.OnConsequenceDelegate Recruit(int count,int tier)
+        private static GameMenuOption.OnConsequenceDelegate Recruit(int gold,int tier)
         {
             return new GameMenuOption.OnConsequenceDelegate((f) =>
             {
-                if (Hero.MainHero.Gold < count)
+                if (Hero.MainHero.Gold < gold)
                 {
                     TornadoUtils.Print("{=ff2edf0b}Not enough gold!");
                     return;
                 }
-                TornadoUtils.ChangePlayerGold(-count);
+                TornadoUtils.ChangePlayerGold(-gold);
 
                 var characters = CharacterObject.FindAll((character) => {
                     // Mercenary occupation is always eligible; gangsters are added only when
@@ -296,7 +296,7 @@ namespace Tornado
 
                 Random random = new Random(tier);
                 string status = " ";
-                int remaining = count;
+                int remaining = gold;
                 foreach (var character in characters)
                 {
                     int num = random.Next(5);
