@@ -88,11 +88,11 @@ namespace Tornado
                 {
                     // Iterates over a copy because destroying a party removes it from the
                     // settlement's party list.
-                    foreach (MobileParty t in new List<MobileParty>(Settlement.CurrentSettlement.Parties))
+                    foreach (MobileParty party in new List<MobileParty>(Settlement.CurrentSettlement.Parties))
                     {
-                        if (t.IsBandit)
+                        if (party.IsBandit)
                         {
-                            DestroyPartyAction.Apply(t.AiBehaviorObject, t);
+                            DestroyPartyAction.Apply(party.AiBehaviorObject, party);
                         }
                     }
                 }
@@ -148,8 +148,8 @@ namespace Tornado
                 {
                     // Reads a private field by name, so a rename in the game's quest classes
                     // silently disables this check.
-                    Settlement _targetHideout = q.ForceGet<Settlement>("_targetHideout");
-                    if (_targetHideout != null && _targetHideout == Settlement.CurrentSettlement)
+                    Settlement targetHideout = q.ForceGet<Settlement>("_targetHideout");
+                    if (targetHideout != null && targetHideout == Settlement.CurrentSettlement)
                     {
                         return false;
                     }
